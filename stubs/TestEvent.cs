@@ -26,7 +26,7 @@ namespace Diagnostic
             string mnemonic = Marshal.PtrToStringAnsi((IntPtr)devId);
             foreach (XmlNode device in Devices())
             {
-                if (device.SelectSingleNode("DeviceMnemonic")?.InnerText == mnemonic)
+                if (device.SelectSingleNode("DeviceMnemonic").InnerText == mnemonic)
                 {
                     return 1;
                 }
