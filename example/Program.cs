@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using DiagEvents;
 using Torritix.Common.DiagWrapper.Helper;
 
