@@ -43,10 +43,9 @@ namespace DiagEvents
         {
             Marshal.FreeHGlobal((IntPtr)CableTest);
             CableTest = null;
-            Mutex mutex = mut;
-            if (mutex != null)
+            if (mut != null)
             {
-                ((IDisposable)mutex).Dispose();
+                mut.Dispose();
             }
             GC.KeepAlive(this);
         }
@@ -83,11 +82,9 @@ namespace DiagEvents
                 TestResults = "Cables Test Failed";
                 return false;
             }
-            CallbackData callbackData = new CallbackData();
-            cbd = callbackData;
-            callbackData.PercentageComplete = 0;
-            DateTime utcNow = DateTime.UtcNow;
-            cbd.TestStartTime = utcNow;
+            cbd = new CallbackData();
+            cbd.PercentageComplete = 0;
+            cbd.TestStartTime = DateTime.UtcNow;
             cbd.DevId = devId;
             cbd.TestId = testCase;
             cbd.TestName = "Cable - Functional Tests";
@@ -97,13 +94,12 @@ namespace DiagEvents
             // ANSI copy for the native call. It must be freed on both the success and exception
             // paths.
             IntPtr intPtr1 = Marshal.StringToHGlobalAnsi(devId);
-            byte* str = (byte*)intPtr1.ToPointer();
             // Serializes native calls on CableTest between RunTest and GetConfiguration. Mutex
             // ownership is per thread, so release happens on this same thread.
             mut.WaitOne();
             try
             {
-                flag = CableTest->RunTest(testCase, str) != 0;
+                flag = CableTest->RunTest(testCase, (byte*)intPtr1.ToPointer()) != 0;
             }
             catch (Exception exception)
             {
@@ -133,8 +129,7 @@ namespace DiagEvents
                 TestResultList.Add(new Tuple<int, string, string, string, STATUSCODE>(testCase, devId, "D0901", "Cable - testing fail", STATUSCODE.STATUS_FAILED));
             }
             cbd.PercentageComplete = 100;
-            DateTime dateTime = DateTime.UtcNow;
-            cbd.TestEndTime = dateTime;
+            cbd.TestEndTime = DateTime.UtcNow;
             RunTestcb(cbd);
             GC.KeepAlive(this);
             return flag;
