@@ -37,7 +37,6 @@ namespace DiagEvents
             CableTest = (Diagnostic.TestEvent*)ptr.ToPointer();
             mut = new Mutex();
             TestResults = "";
-            GC.KeepAlive(this);
         }
         private unsafe void Cleanup()
         {
@@ -47,7 +46,6 @@ namespace DiagEvents
             {
                 mut.Dispose();
             }
-            GC.KeepAlive(this);
         }
         /// <summary>
         /// Run the test for the given test case
@@ -131,7 +129,6 @@ namespace DiagEvents
             cbd.PercentageComplete = 100;
             cbd.TestEndTime = DateTime.UtcNow;
             RunTestcb(cbd);
-            GC.KeepAlive(this);
             return flag;
         }
         /// <summary>
@@ -178,7 +175,6 @@ namespace DiagEvents
                     nativeString += xmlNodeLists[i].SelectSingleNode("Commodity").InnerText + "\n";
                 }
             }
-            GC.KeepAlive(this);
             return nativeString;
         }
 
