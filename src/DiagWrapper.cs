@@ -88,35 +88,35 @@ namespace DiagEvents
             cbd.TestName = "Cable - Functional Tests";
             cbd.TestKey = "idiag.cable.test";
             RunTestcb(cbd);
-            bool flag = false;
+            bool passed = false;
             // ANSI copy for the native call. It must be freed on both the success and exception
             // paths.
-            IntPtr intPtr1 = Marshal.StringToHGlobalAnsi(devId);
+            IntPtr ansiDevId = Marshal.StringToHGlobalAnsi(devId);
             // Serializes native calls on CableTest between RunTest and GetConfiguration. Mutex
             // ownership is per thread, so release happens on this same thread.
             mut.WaitOne();
             try
             {
-                flag = CableTest->RunTest(testCase, (byte*)intPtr1.ToPointer()) != 0;
+                passed = CableTest->RunTest(testCase, (byte*)ansiDevId.ToPointer()) != 0;
             }
             catch (Exception exception)
             {
-                // On the exception path flag is still false, and the callback gets 100% without
+                // On the exception path, passed is still false, and the callback gets 100% without
                 // TestEndTime. The summary reads "Cables Test Failed" here and on invalid input,
                 // but "Cable Test Failed" after a native failure.
                 mut.ReleaseMutex();
                 Console.WriteLine(exception.Message);
-                Marshal.FreeHGlobal(intPtr1);
+                Marshal.FreeHGlobal(ansiDevId);
                 cbd.PercentageComplete = 100;
                 RunTestcb(cbd);
                 TestResults = "Cables Test Failed";
                 TestResultList.Add(new Tuple<int, string, string, string, STATUSCODE>(testCase, devId, "D0001", "Cable - testing fail", STATUSCODE.STATUS_FAILED));
-                return flag;
+                return passed;
             }
             mut.ReleaseMutex();
-            Marshal.FreeHGlobal(intPtr1);
+            Marshal.FreeHGlobal(ansiDevId);
             //as no event sent from device dll , percentage_complete hardcoded from app side
-            if (flag)
+            if (passed)
             {
                 TestResults = "Cable Test Passed";
                 TestResultList.Add(new Tuple<int, string, string, string, STATUSCODE>(testCase, devId, "D0000", "Cable - testing success", STATUSCODE.STATUS_SUCCESS));
@@ -129,7 +129,7 @@ namespace DiagEvents
             cbd.PercentageComplete = 100;
             cbd.TestEndTime = DateTime.UtcNow;
             RunTestcb(cbd);
-            return flag;
+            return passed;
         }
         /// <summary>
         /// Gets the configured devices, one line per device
@@ -137,7 +137,7 @@ namespace DiagEvents
         /// <returns>List of devices</returns>
         public unsafe string GetConfiguration()
         {
-            string nativeString = "";
+            string configuration = "";
             mut.WaitOne();
             bool configured = false;
             try
@@ -150,32 +150,32 @@ namespace DiagEvents
             {
                 mut.ReleaseMutex();
                 Console.WriteLine(exception.Message);
-                return nativeString;
+                return configuration;
             }
             mut.ReleaseMutex();
             if (configured)
             {
                 // Relative path, resolved against the process working directory.
                 StreamReader streamReader = File.OpenText("cables_configuration.xml");
-                nativeString = streamReader.ReadToEnd();
+                configuration = streamReader.ReadToEnd();
                 streamReader.Close();
                 XmlDocument xmlDocument = new XmlDocument();
-                xmlDocument.LoadXml(nativeString);
-                XmlNodeList xmlNodeLists = xmlDocument.GetElementsByTagName("Device");
-                nativeString = "";
+                xmlDocument.LoadXml(configuration);
+                XmlNodeList devices = xmlDocument.GetElementsByTagName("Device");
+                configuration = "";
                 // One line per Device as "name,mnemonic,commodity\n". Each Device needs all three
                 // child elements.
-                for (int i = 0; i < xmlNodeLists.Count; i++)
+                for (int i = 0; i < devices.Count; i++)
                 {
                     //device name
-                    nativeString += xmlNodeLists[i].SelectSingleNode("DeviceName").InnerText + ",";
+                    configuration += devices[i].SelectSingleNode("DeviceName").InnerText + ",";
                     //device mnemonic
-                    nativeString += xmlNodeLists[i].SelectSingleNode("DeviceMnemonic").InnerText + ",";
+                    configuration += devices[i].SelectSingleNode("DeviceMnemonic").InnerText + ",";
                     //commodity
-                    nativeString += xmlNodeLists[i].SelectSingleNode("Commodity").InnerText + "\n";
+                    configuration += devices[i].SelectSingleNode("Commodity").InnerText + "\n";
                 }
             }
-            return nativeString;
+            return configuration;
         }
 
         /// <summary>
